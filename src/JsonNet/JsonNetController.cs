@@ -1,0 +1,68 @@
+using Newtonsoft.Json;
+using System.Text;
+using System.Web.Mvc;
+
+namespace Now.Web.JsonNet
+{
+    public abstract class JsonNetController : DraririxSale.Web.MVC.BaseController
+    {
+        /// <summary>
+        /// Every overload without a behavior argument uses DenyGet, so answering a GET needs
+        /// JsonRequestBehavior.AllowGet passed explicitly.
+        /// </summary>
+        protected internal JsonResult JsonNet(object data, JsonSerializerSettings settings = null)
+        {
+            return JsonNet(data, (string)null, (Encoding)null, JsonRequestBehavior.DenyGet, settings);
+        }
+
+        protected internal JsonResult JsonNet(object data, string contentType, JsonSerializerSettings settings = null)
+        {
+            return JsonNet(data, contentType, (Encoding)null, JsonRequestBehavior.DenyGet, settings);
+        }
+
+        /// <summary>
+        /// Overriding this only affects calls made to this overload. Override the five-argument one
+        /// below to change every JsonNet result.
+        /// </summary>
+        protected internal virtual JsonResult JsonNet(object data, string contentType, Encoding contentEncoding, JsonSerializerSettings settings = null)
+        {
+            return JsonNet(data, contentType, contentEncoding, JsonRequestBehavior.DenyGet, settings);
+        }
+
+        protected internal JsonResult JsonNet(object data, JsonRequestBehavior behavior, JsonSerializerSettings settings = null)
+        {
+            return JsonNet(data, (string)null, (Encoding)null, behavior, settings);
+        }
+
+        protected internal JsonResult JsonNet(object data, string contentType, JsonRequestBehavior behavior, JsonSerializerSettings settings = null)
+        {
+            return JsonNet(data, contentType, (Encoding)null, behavior, settings);
+        }
+
+        protected internal virtual JsonResult JsonNet(object data, string contentType, Encoding contentEncoding, JsonRequestBehavior behavior, JsonSerializerSettings settings = null)
+        {
+            // A null settings picks the parameterless constructor, so the result keeps its own
+            // default settings instead of receiving null.
+            if (settings != null)
+            {
+                return new JsonNetResult(settings)
+                {
+                    Data = data,
+                    ContentType = contentType,
+                    ContentEncoding = contentEncoding,
+                    JsonRequestBehavior = behavior
+                };
+            }
+            else
+            {
+                return new JsonNetResult()
+                {
+                    Data = data,
+                    ContentType = contentType,
+                    ContentEncoding = contentEncoding,
+                    JsonRequestBehavior = behavior
+                };
+            }
+        }
+    }
+}

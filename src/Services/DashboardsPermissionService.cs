@@ -1,0 +1,88 @@
+using DraririxKernel;
+using DraririxKernel.Authentication;
+using DraririxKernel.Extensions;
+using DraririxKernel.Web.MVC;
+using DraririxSale.Authentication;
+using Now.Business.Clients;
+using Now.Entities;
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Security;
+
+namespace Now.Web.Services
+{
+    public class DashboardsPermissionService : IPermissionProvider
+    {
+        private readonly ILoginService _loginService;
+        private readonly IWarehouseServiceClient _warehouseServiceClient;
+
+        public DashboardsPermissionService(ILoginService loginService, IWarehouseServiceClient warehouseServiceClient)
+        {
+            _loginService = loginService;
+            _warehouseServiceClient = warehouseServiceClient;
+        }
+
+        public bool Check(object permission)
+        {
+            if (DraririxConfig.AppSettings.IsDevelopment && NowWebConfig.NoCheckPermissions(DraririxConfig.AppSettings))
+                return true;
+
+            var id = Convert.ToInt32(permission);
+            var authCookie = HttpContext.Current.Request.Cookies[FormsAuthentication.FormsCookieName];
+            
+            if (authCookie != null)
+            {
+                var getAuthTicket = FormsAuthentication.Decrypt(authCookie.Value);
+
+                if (getAuthTicket != null && !string.IsNullOrEmpty(getAuthTicket.UserData))
+                {
+                    var getUserData = getAuthTicket.UserData.DeserializeFromJson<DashboardsUserLoginData>();
+                    if (getUserData.Permissions == null || !getUserData.LoggedTime.HasValue ||
+                        getUserData.LoggedTime.Value < NowWebConfig.CookiesActualFrom(DraririxConfig.AppSettings))
+                    {
+                        
+                        var loggedTime = DateTime.Now;
+                        getUserData.Permissions = LoadCurrentUserPermissions();
+                        getUserData.LoggedTime = loggedTime;
+                        getUserData.ExpiredTime = authCookie.Expires = loggedTime.AddMonths(1);
+                        var serializedUserData = getUserData.SerializeToJson();
+                        var newAuthTicket = new FormsAuthenticationTicket(getAuthTicket.Version,
+                            getAuthTicket.Name,
+                            getAuthTicket.IssueDate,
+                            getAuthTicket.Expiration,
+                            getAuthTicket.IsPersistent,
+                            serializedUserData,
+                            getAuthTicket.CookiePath);
+                        var encodedTicket = FormsAuthentication.Encrypt(newAuthTicket);
+                        authCookie.Value = encodedTicket;
+                        HttpContext.Current.Response.Cookies.Add(authCookie);
+                    }
+                    return getUserData.Permissions != null && getUserData.Permissions.Contains(id);
+                }
+            }
+
+            return false;
+        }
+
+        public object[] LoadPermissions(Guid userID)
+        {
+            var result = _warehouseServiceClient.GetUserPermissions(new Business.WarehouseService.GetUserPermissionsParameters { UserId = userID });
+            var permissions = result.Permissions.Select(d => d.Id).Cast<object>().ToArray();
+
+            return permissions;
+        }
+
+        public int[] LoadCurrentUserPermissions()
+        {
+            return LoadPermissions(_loginService.CurrentUserID).Cast<int>().ToArray();
+            
+        }
+
+        public ActionResult FailAction(AuthorizationContext filterContext)
+        {
+            throw new HttpException(403, "You have no permission for this action.");
+        }
+    }
+}

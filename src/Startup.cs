@@ -1,0 +1,13 @@
+using Microsoft.Owin;
+using Owin;
+
+namespace Now.Web
+{
+    public class Startup
+    {
+        public void Configuration(IAppBuilder app)
+        {
+            app.MapSignalR();
+        }
+    }
+}
