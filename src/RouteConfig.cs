@@ -57,7 +57,7 @@ namespace Now.Web
             routes.MapRoute(
                 name: "DcReceivingHistorical",
                 url: "DC/Receiving/Historical/{rangeName}/{locationCode}",
-                defaults: new { controller = "DistributionCenter", action = "DcReceivingHistorical", rangeName = UrlParameter.Optional, areaCode = UrlParameter.Optional }
+                defaults: new { controller = "DistributionCenter", action = "DcReceivingHistorical", rangeName = UrlParameter.Optional, locationCode = UrlParameter.Optional }
             );
 
             // Must precede DC/Receiving/{locationCode}, or DC/Receiving/Statistics would open
@@ -77,7 +77,7 @@ namespace Now.Web
             routes.MapRoute(
                 name: "DcHistorical",
                 url: "DC/Historical/{rangeName}/{locationCode}",
-                defaults: new { controller = "DistributionCenter", action = "DcHistorical", rangeName = UrlParameter.Optional, areaCode = UrlParameter.Optional }
+                defaults: new { controller = "DistributionCenter", action = "DcHistorical", rangeName = UrlParameter.Optional, locationCode = UrlParameter.Optional }
             );
 
             // Kept last among the DC routes: placed earlier, it would take DC/Receiving as DcNow
@@ -91,13 +91,21 @@ namespace Now.Web
             routes.MapRoute(
                 name: "Shared",
                 url: "Shared/PermissionDenied",
-                defaults: new { controller = "Shared", action = "PermissionDenied" }
+                defaults: new { controller = "Error", action = "PermissionDenied" }
             );
 
             //Use final to ensure normal controller routing for Dashboards.
             routes.MapRoute(
                 name: "Dashboards",
                 url: "{action}/{id}",
+                defaults: new { controller = DraririxKernel.Web.MVC.MvcHelper.LandingController, action = DraririxKernel.Web.MVC.MvcHelper.LandingPage, id = UrlParameter.Optional }
+            );
+
+            // The BrowserRedirect actions redirect through this route; below the Dashboards
+            // catch-all, it takes no URL from it.
+            routes.MapRoute(
+                name: "Default",
+                url: "{controller}/{action}/{id}",
                 defaults: new { controller = DraririxKernel.Web.MVC.MvcHelper.LandingController, action = DraririxKernel.Web.MVC.MvcHelper.LandingPage, id = UrlParameter.Optional }
             );
         }

@@ -1,4 +1,3 @@
-using Microsoft.Owin;
 using Owin;
 
 namespace Now.Web

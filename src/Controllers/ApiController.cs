@@ -93,9 +93,8 @@ namespace Now.Web.Controllers
                 Team = HttpUtility.UrlDecode(team), 
                 TeamCountry = HttpUtility.UrlDecode(teamCountry)
             };
-            // The summary is computed as of a fixed date, while the live and buyers summaries
-            // below use today's date.
-            return JsonNet(MeasureWorkflow.Instance.GetSummary(period, filter, new DateTime(2015, 6, 30), columns));
+            // The summary is computed as of today, as the live and buyers summaries below are.
+            return JsonNet(MeasureWorkflow.Instance.GetSummary(period, filter, DateTime.Today, columns));
         }
 
         [Route("measure/summary/common/live/{period:enum(Now.Entities.Measure.MeasureSummaryPeriods)}/{filter?}"),

@@ -50,7 +50,7 @@ namespace Now.Web.Controllers
             ViewBag.DefaultController = "Dashboards";
 
             ViewBag.FilterOptions = new List<SwitcherModel> {
-                new SwitcherModel("Today", "/revenue/for/yesterday", "today"),
+                new SwitcherModel("Today", "/revenue/for/today", "today"),
                 new SwitcherModel("This" + SpecialSymbols.NBSP + "Month", "/revenue/for/thisMonth", "thisMonth"),
                 new SwitcherModel("Last" + SpecialSymbols.NBSP + "Month", "/revenue/for/lastMonth", "lastMonth") };
 

@@ -1,31 +1,19 @@
 using DraririxKernel;
 using DraririxKernel.Extensions;
 using DraririxKernel.Globalization;
-using DraririxKernel.Logger;
-using DraririxKernel.Properties;
 using DraririxKernel.Web;
 using DraririxKernel.Web.MVC;
 using DraririxSale.Authentication;
-using DraririxSale.Web;
 using DraririxSale.Web.MVC;
 using Now.Entities;
 using Now.Entities.Measure;
-using Now.Measure.Services;
 using Now.Web.Models;
 using System;
 using System.Collections.Generic;
 using System.Web.Mvc;
-using Now.Measure.Data.Entities;
-using DraririxKernel.Business.Entities;
-using Now.Measure.Data;
-using Now.Business.Entities;
-using Now.Measure.Services.Core;
 using Now.Web.Services;
-using DraririxKernel.Business.Paging;
-using DraririxSale.Services;
 using DraririxKernel.Services;
 using DraririxKernel.Services.SignalR;
-using Now.Web.Services.Async;
 
 namespace Now.Web.Controllers
 {

@@ -7,12 +7,12 @@ namespace Now.Web.JsonNet
     public abstract class JsonNetController : DraririxSale.Web.MVC.BaseController
     {
         /// <summary>
-        /// Every overload without a behavior argument uses DenyGet, so answering a GET needs
-        /// JsonRequestBehavior.AllowGet passed explicitly.
+        /// This overload, which the API's GET actions use, allows GET; the other overloads without
+        /// a behavior argument use DenyGet.
         /// </summary>
         protected internal JsonResult JsonNet(object data, JsonSerializerSettings settings = null)
         {
-            return JsonNet(data, (string)null, (Encoding)null, JsonRequestBehavior.DenyGet, settings);
+            return JsonNet(data, (string)null, (Encoding)null, JsonRequestBehavior.AllowGet, settings);
         }
 
         protected internal JsonResult JsonNet(object data, string contentType, JsonSerializerSettings settings = null)

@@ -1,6 +1,4 @@
 using DraririxKernel;
-using DraririxKernel.Ioc;
-using DraririxKernel.Logging;
 using DraririxSale.Authentication;
 using Newtonsoft.Json;
 

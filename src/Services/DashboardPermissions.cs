@@ -1,5 +1,3 @@
-using ApacKernel.Services.Dashboard.Permission;
-
 namespace Now.Web.Services
 {
     /// <summary>

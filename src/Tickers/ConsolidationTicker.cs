@@ -56,9 +56,7 @@ namespace Now.Web.Tickers
             lock (_update)
             {
                 var val = ConsolidationWorkflow.Instance.GetTotalDeliveryCosts();
-                // Compared with != on the reference type, so unless TotalDeliveryCosts overloads
-                // equality this is reference comparison and a freshly built object counts as
-                // changed.
+                // TotalDeliveryCosts compares by value, so an unchanged total is not sent again.
                 if (force || _prevTotalDeliveryCosts != val)
                 {
                     BroadcastDeliveryCosts(ConsolidationWorkflow.Instance.GetDispatchedOrdersStats());

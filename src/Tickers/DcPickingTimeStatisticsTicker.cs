@@ -1,5 +1,4 @@
 using DraririxKernel;
-using DraririxKernel.Ioc;
 using DraririxKernel.Services.SignalR;
 using Microsoft.AspNet.SignalR;
 using Microsoft.AspNet.SignalR.Hubs;

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.AspNet.SignalR;
 using Microsoft.AspNet.SignalR.Hubs;
-using ApacKernel;
-using ApacKernel.Date;
-using ApacKernel.Services.SignalR;
+using DraririxKernel;
+using DraririxKernel.Date;
+using DraririxKernel.Services.SignalR;
 using Now.Business;
 using Now.Entities;
 using Now.Web.Hubs;
-using ApacKernel.Extensions;
+using DraririxKernel.Extensions;
 
 namespace Now.Web.Tickers
 {
@@ -44,7 +44,7 @@ namespace Now.Web.Tickers
         {
             get
             {
-                return NowWebConfig.NowTicks(ApacConfig.AppSettings);
+                return NowWebConfig.NowTicks(DraririxConfig.AppSettings);
             }
         }
 
