@@ -88,6 +88,8 @@ namespace Now.Web
                 defaults: new { controller = "DistributionCenter", action = "DcNow", locationCode = UrlParameter.Optional }
             );
 
+            // Names the URL for link generation; ErrorController's attribute route serves it, as
+            // MVC lets no conventional route reach an attribute-routed action.
             routes.MapRoute(
                 name: "Shared",
                 url: "Shared/PermissionDenied",

@@ -50,10 +50,22 @@ namespace DraririxKernel.Web.MVC
 
         protected override void HandleUnauthorizedRequest(AuthorizationContext filterContext)
         {
-            if (filterContext.HttpContext.User.Identity.IsAuthenticated)
-                filterContext.Result = Provider.FailAction(filterContext);
-            else
+            if (!filterContext.HttpContext.User.Identity.IsAuthenticated)
+            {
                 base.HandleUnauthorizedRequest(filterContext);
+                return;
+            }
+            try
+            {
+                filterContext.Result = Provider.FailAction(filterContext);
+            }
+            catch (HttpException exception)
+            {
+                // Under Mono, HandleErrorAttribute takes every HttpException for a 500 and answers
+                // it itself, so the exception and its status are handed to the error pages here.
+                filterContext.HttpContext.AddError(exception);
+                filterContext.Result = new HttpStatusCodeResult(exception.GetHttpCode(), exception.Message);
+            }
         }
     }
 

@@ -10,6 +10,7 @@ namespace Now.Web.Controllers
     public class ErrorController : Controller
     {
         [Route("403")]
+        [Route("~/Shared/PermissionDenied")]
         public ActionResult PermissionDenied()
         {
             // Setting the code on the response lets the custom page render while clients still
