@@ -8,6 +8,13 @@ namespace Now.Web.Tests
     [Collection("Site")]
     public class SignInTests
     {
+        private readonly Site _site;
+
+        public SignInTests(Site site)
+        {
+            _site = site;
+        }
+
         [Fact]
         public void StartedSiteShowsTheLoginFormAndTheErrorPages()
         {
@@ -36,7 +43,7 @@ namespace Now.Web.Tests
             Assert.Contains("Invalid username or password", Browser.Text(new Browser().SignIn("nobody", "secret")));
             Assert.Contains("Only staff login allowed", Browser.Text(new Browser().SignIn("carl", "secret")));
             var response = new Browser().SignIn("ann", "secret", "http://elsewhere.example/");
-            Assert.Equal(Site.Url + "/", response.Headers.Location.ToString());
+            Assert.Equal(Site.DefaultUrl + "/", response.Headers.Location.ToString());
         }
 
         [Fact]
@@ -83,6 +90,22 @@ namespace Now.Web.Tests
             Assert.Equal(HttpStatusCode.Forbidden, denied.StatusCode);
             Assert.Contains("Permission denied", Browser.Text(denied));
             Assert.Equal(HttpStatusCode.Forbidden, bob.Get("/api/revenue/overview/countries?period=today").StatusCode);
+        }
+
+        [Fact]
+        public void PermissionsOfACookieOlderThanCookiesActualFromAreReloaded()
+        {
+            var permissions = System.IO.Path.Combine(_site.Root, "App_Data", "permissions.json");
+            var granted = System.IO.File.ReadAllText(permissions);
+            using (var reloading = new ReloadingSite())
+            {
+                var bobs = new[] { Browser.SignedIn("bob"), Browser.SignedIn("bob", reloading.Url) };
+                foreach (var site in new[] { _site, reloading })
+                    site.Write("permissions.json", granted.Replace("[226]", "[226,260]"));
+                Assert.Equal(HttpStatusCode.Forbidden, bobs[0].Get("/revenue/now").StatusCode);
+                Assert.Contains("<h1>Today</h1>", bobs[1].Page("/revenue/now"));
+            }
+            _site.Write("permissions.json", granted);
         }
 
         [Fact]

@@ -18,13 +18,22 @@ namespace Now.Web.Tests
     /// A copy of the built web root with the tests' own users and data (dated from now), started
     /// with run.sh serve as the README's start command does.
     /// </summary>
-    public sealed class Site : IDisposable
+    public class Site : IDisposable
     {
-        public const string Url = "http://127.0.0.1:18080";
+        public const string DefaultUrl = "http://127.0.0.1:18080";
         private readonly Process _process;
 
         public Site()
+            : this(18080, null)
         {
+        }
+
+        /// <summary>
+        /// A site on the port; cookiesActualFrom, where given, replaces the setting.
+        /// </summary>
+        protected Site(int port, string cookiesActualFrom)
+        {
+            Url = "http://127.0.0.1:" + port;
             var repo = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(repo, "run.sh")))
                 repo = Path.GetDirectoryName(repo);
@@ -38,9 +47,10 @@ namespace Now.Web.Tests
                 File.Copy(file, target);
             }
             var config = Path.Combine(Root, "Web.config");
-            File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), "\"00:00:\\d\\d\"", "\"00:00:01\""));
+            var settings = Regex.Replace(File.ReadAllText(config), "\"00:00:\\d\\d\"", "\"00:00:01\"");
+            File.WriteAllText(config, cookiesActualFrom == null ? settings : Regex.Replace(settings, "(CookiesActualFrom\" value=\")[^\"]+", "${1}" + cookiesActualFrom));
             WriteData();
-            _process = Process.Start(new ProcessStartInfo("bash", "run.sh serve 18080 " + Root) { WorkingDirectory = repo, UseShellExecute = false });
+            _process = Process.Start(new ProcessStartInfo("bash", "run.sh serve " + port + " " + Root) { WorkingDirectory = repo, UseShellExecute = false });
             var client = new HttpClient();
             for (var start = DateTime.Now; ; Thread.Sleep(500))
             {
@@ -56,6 +66,8 @@ namespace Now.Web.Tests
         }
 
         public string Root { get; private set; }
+
+        public string Url { get; private set; }
 
         public static DateTime Today { get { return DateTime.Today; } }
 
@@ -113,6 +125,18 @@ namespace Now.Web.Tests
         }
     }
 
+    /// <summary>
+    /// A site whose CookiesActualFrom is later than every sign-in, so that each request reloads the
+    /// user's permissions.
+    /// </summary>
+    public sealed class ReloadingSite : Site
+    {
+        public ReloadingSite()
+            : base(18090, "2100-01-01T00:00:00")
+        {
+        }
+    }
+
     [CollectionDefinition("Site")]
     public class SiteCollection : ICollectionFixture<Site>
     {
@@ -125,15 +149,15 @@ namespace Now.Web.Tests
     {
         private readonly HttpClient _client;
 
-        public Browser()
+        public Browser(string url = Site.DefaultUrl)
         {
             var handler = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false, AutomaticDecompression = DecompressionMethods.GZip };
-            _client = new HttpClient(handler) { BaseAddress = new Uri(Site.Url) };
+            _client = new HttpClient(handler) { BaseAddress = new Uri(url) };
         }
 
-        public static Browser SignedIn(string user)
+        public static Browser SignedIn(string user, string url = Site.DefaultUrl)
         {
-            var browser = new Browser();
+            var browser = new Browser(url);
             Assert.Equal(HttpStatusCode.Redirect, browser.SignIn(user, "secret").StatusCode);
             return browser;
         }
