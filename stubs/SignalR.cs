@@ -1,7 +1,8 @@
 // Stand-in for SignalR and its OWIN host, whose packages are not served. Only the members that the
 // hubs, tickers and Startup use, and a plain transport instead of SignalR's own:
 //   POST /signalr/{hub}/{method}  body {"connectionId": "...", "args": [...]} calls a hub method
-//                                 (a connection's first call to a hub runs its OnConnected);
+//                                 (a connection's first call to a hub runs its OnConnected, and the
+//                                 method "connect" does only that);
 //   GET  /signalr/poll?connectionId=...  answers the calls sent to that connection since its last
 //                                 poll, as [{"hub": ..., "method": ..., "args": [...]}].
 // SignalRModule (registered in Web.config) does the OWIN host's part: it runs the start class that
@@ -225,6 +226,8 @@ namespace Microsoft.AspNet.SignalR
             hub.Groups = context;
             if (context.Connect(connectionId))
                 hub.OnConnected().Wait();
+            if (parts[1] == "connect")
+                return new { result = (object)null };
             var method = hubType.GetMethods().First(m => string.Equals(m.Name, parts[1], StringComparison.OrdinalIgnoreCase) && m.GetParameters().Length == args.Count);
             var result = method.Invoke(hub, method.GetParameters().Select((p, i) => args[i].ToObject(p.ParameterType)).ToArray());
             var task = result as Task;

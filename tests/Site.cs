@@ -47,7 +47,7 @@ namespace Now.Web.Tests
                 File.Copy(file, target);
             }
             var config = Path.Combine(Root, "Web.config");
-            var settings = Regex.Replace(File.ReadAllText(config), "\"00:00:\\d\\d\"", "\"00:00:01\"");
+            var settings = Regex.Replace(File.ReadAllText(config), "\"00:00:\\d\\d\"", "\"00:00:01\"").Replace("NowTicks\" value=\"00:00:01", "NowTicks\" value=\"00:00:00.2");
             File.WriteAllText(config, cookiesActualFrom == null ? settings : Regex.Replace(settings, "(CookiesActualFrom\" value=\")[^\"]+", "${1}" + cookiesActualFrom));
             WriteData();
             _process = Process.Start(new ProcessStartInfo("bash", "run.sh serve " + port + " " + Root) { WorkingDirectory = repo, UseShellExecute = false });
@@ -106,13 +106,16 @@ namespace Now.Web.Tests
             Write("orders.csv", "Time,Country,Site,Sale,Amount",
                   EarlierToday(0.5) + ",SE,shop-se,Web,100", EarlierToday(0.6) + ",SE,shop-se,Phone,50", EarlierToday(0.7) + ",NO,shop-no,Web,30",
                   Time(yesterday.AddHours(10)) + ",SE,shop-se,Web,2400", Time(yesterday.AddHours(10.5)) + ",FI,shop-fi,Web,480",
-                  Time(lastMonth.AddHours(12)) + ",NO,shop-no,Phone,70");
+                  Time(lastMonth.AddHours(12)) + ",NO,shop-no,Phone,70", Time(DateTime.Now.AddDays(-2)) + ",DK,shop-dk,Web,60");
             Write("dispatches.csv", "Time,Location,Orders,DeliveryCost",
                   EarlierToday(0.5) + ",SE,10,100", EarlierToday(0.6) + ",NO,5,40", Time(yesterday.AddHours(9)) + ",SE,7,70",
                   Time(Today.AddDays(-8).AddHours(9)) + ",FI,3,30");
             Write("warehouse-operations.csv", "Time,Location,Operation,Units,PickingTime",
                   EarlierToday(0.5) + ",DC1,Picked,20,10", EarlierToday(0.55) + ",DC1,Dispatched,18,0", EarlierToday(0.6) + ",DC2,Picked,5,20",
                   EarlierToday(0.65) + ",DC2,Received,100,0", EarlierToday(0.7) + ",DC1,Received,50,0", Time(yesterday.AddHours(9)) + ",DC1,Dispatched,7,0");
+            foreach (var measure in new[] { "actual|100", "budget-DraririxSale|80", "budget-BuyersBoard|120" }.Select(m => m.Split('|')))
+                Write("measure-live-" + measure[0] + ".csv", "Date,Region,Site,StockLocation,StockType,Team,TeamCountry,Value",
+                      Time(Today) + ",North,shop-se,DC1,Stock,Team A,SE," + measure[1], Time(Today.AddYears(-1)) + ",North,shop-se,DC1,Stock,Team A,SE,1");
             Write("recommendation-consumers.csv", "Consumer,Enabled,Algorithm,MaxItems", "basket,true,similar-items,4");
             Write("recommendations.csv", "Date,Consumer,Shown,Clicked,Ordered", Time(Today) + ",basket,700,35,9");
         }
