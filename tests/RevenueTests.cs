@@ -5,7 +5,7 @@ using Xunit;
 namespace Now.Web.Tests
 {
     /// <summary>
-    /// Today's orders: SE Web 100, SE Phone 50, NO Web 30; yesterday's: SE 2400, FI 480; last month's: NO 70; two days ago: DK 60.
+    /// Today's orders: SE Web 100, SE Phone 50, NO Web 30; yesterday's: SE 2400, FI 480; last month's: NO 70; two days ago, now and an hour later: DK 60 each.
     /// </summary>
     [Collection("Site")]
     public class RevenueTests
@@ -43,7 +43,7 @@ namespace Now.Web.Tests
         public void ApiRevenueWeeksGivesRevenueByWeekForOneCountryOrAll()
         {
             Assert.Equal(new[] { 70m, 30m }, _ann.Json("/api/revenue/weeks/NO").Select(w => (decimal)w["Amount"]));
-            Assert.Equal(3190m, _ann.Json("/api/revenue/weeks").Sum(w => (decimal)w["Amount"]));
+            Assert.Equal(3250m, _ann.Json("/api/revenue/weeks").Sum(w => (decimal)w["Amount"]));
         }
 
         [Fact]

@@ -54,12 +54,13 @@ namespace Now.Web.Tests
             var client = new HttpClient();
             for (var start = DateTime.Now; ; Thread.Sleep(500))
             {
+                Assert.True(DateTime.Now - start < TimeSpan.FromMinutes(3), "The site did not start.");
                 try
                 {
                     if (client.GetAsync(Url + "/login").Result.StatusCode == HttpStatusCode.OK)
                         break;
                 }
-                catch (AggregateException) when (DateTime.Now - start < TimeSpan.FromMinutes(3))
+                catch (AggregateException)
                 {
                 }
             }
@@ -106,7 +107,7 @@ namespace Now.Web.Tests
             Write("orders.csv", "Time,Country,Site,Sale,Amount",
                   EarlierToday(0.5) + ",SE,shop-se,Web,100", EarlierToday(0.6) + ",SE,shop-se,Phone,50", EarlierToday(0.7) + ",NO,shop-no,Web,30",
                   Time(yesterday.AddHours(10)) + ",SE,shop-se,Web,2400", Time(yesterday.AddHours(10.5)) + ",FI,shop-fi,Web,480",
-                  Time(lastMonth.AddHours(12)) + ",NO,shop-no,Phone,70", Time(DateTime.Now.AddDays(-2)) + ",DK,shop-dk,Web,60");
+                  Time(lastMonth.AddHours(12)) + ",NO,shop-no,Phone,70", Time(DateTime.Now.AddDays(-2)) + ",DK,shop-dk,Web,60", Time(DateTime.Now.AddDays(-2).AddHours(1)) + ",DK,shop-dk,Web,60");
             Write("dispatches.csv", "Time,Location,Orders,DeliveryCost",
                   EarlierToday(0.5) + ",SE,10,100", EarlierToday(0.6) + ",NO,5,40", Time(yesterday.AddHours(9)) + ",SE,7,70",
                   Time(Today.AddDays(-8).AddHours(9)) + ",FI,3,30");
