@@ -210,7 +210,7 @@ namespace Microsoft.AspNet.SignalR
                 ConcurrentQueue<object> queue;
                 var calls = new List<object>();
                 object call;
-                if (Queues.TryGetValue(request.QueryString["connectionId"] ?? "", out queue))
+                if (HubContext.Queues.TryGetValue(request.QueryString["connectionId"] ?? "", out queue))
                     while (queue.TryDequeue(out call))
                         calls.Add(call);
                 return calls;
@@ -238,8 +238,6 @@ namespace Microsoft.AspNet.SignalR
             }
             return new { result };
         }
-
-        private static ConcurrentDictionary<string, ConcurrentQueue<object>> Queues { get { return HubContext.Queues; } }
 
         private class AppBuilder : Owin.IAppBuilder
         {
