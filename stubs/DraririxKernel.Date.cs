@@ -26,14 +26,11 @@ namespace DraririxKernel.Date
     /// </summary>
     public class Period
     {
-        public Period(PeriodTypes type, DateTime start, DateTime end)
+        public Period(DateTime start, DateTime end)
         {
-            Type = type;
             Start = start;
             End = end;
         }
-
-        public PeriodTypes Type { get; private set; }
 
         public DateTime Start { get; private set; }
 
@@ -75,17 +72,17 @@ namespace DraririxKernel.Date
             switch (type)
             {
                 case PeriodTypes.Today:
-                    return new Period(type, today, now);
+                    return new Period(today, now);
                 case PeriodTypes.Yesterday:
-                    return new Period(type, today.AddDays(-1), today);
+                    return new Period(today.AddDays(-1), today);
                 case PeriodTypes.ThisMonth:
-                    return new Period(type, month, now);
+                    return new Period(month, now);
                 case PeriodTypes.LastMonth:
-                    return new Period(type, month.AddMonths(-1), month);
+                    return new Period(month.AddMonths(-1), month);
                 case PeriodTypes.TTLM:
-                    return new Period(type, today.AddMonths(-1), now.AddMonths(-1));
+                    return new Period(today.AddMonths(-1), now.AddMonths(-1));
                 case PeriodTypes.TTLY:
-                    return new Period(type, today.AddYears(-1), now.AddYears(-1));
+                    return new Period(today.AddYears(-1), now.AddYears(-1));
                 default:
                     throw new ArgumentOutOfRangeException("type");
             }
