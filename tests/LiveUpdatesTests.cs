@@ -116,8 +116,11 @@ namespace Now.Web.Tests
         [Fact]
         public void StatisticsHubsSendTheChartsOfTheJoinedInterval()
         {
-            foreach (var hub in new[] { "DcPickingStatisticsHub", "DcPickingTimeStatisticsHub", "DcReceivingStatisticsHub" })
-                Assert.NotEmpty(Last(WaitFor(Call(hub, "JoinGroup", "day"), "updateCharts"), "updateCharts"));
+            foreach (var hub in new[] { "DcPickingStatisticsHub:Units:25", "DcPickingTimeStatisticsHub:PickingTime:15", "DcReceivingStatisticsHub:Units:150" }.Select(h => h.Split(':')))
+            {
+                var chart = Last(WaitFor(Call(hub[0], "JoinGroup", "day"), "updateCharts"), "updateCharts");
+                Assert.Equal(new[] { Site.Today + " " + hub[2] }, chart.Select(s => (DateTime)s["Date"] + " " + (decimal)s[hub[1]]));
+            }
             var day = Call("DcDispatchStatisticsHub", "JoinGroup", "day");
             var week = Call("DcDispatchStatisticsHub", "JoinGroup", "week");
             var days = WaitFor(day, "updateCharts").Select(c => c["args"][0]).ToList();

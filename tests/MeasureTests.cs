@@ -29,6 +29,15 @@ namespace Now.Web.Tests
             return _ann.Send(HttpMethod.Post, "/api/measure/csv/upload", content);
         }
 
+        /// <summary>
+        /// "year/week" of today's rows: weeks from Monday, each in the year of its Thursday (week 1 holds 4 January).
+        /// </summary>
+        private static string ThisWeek()
+        {
+            var thursday = Site.Today.AddDays(3 - ((int)Site.Today.DayOfWeek + 6) % 7);
+            return thursday.Year + "/" + ((thursday.DayOfYear - 1) / 7 + 1);
+        }
+
         private string Summary(string url)
         {
             return string.Join(" ", _ann.Json(url).Select(r => r["Name"] + ":" + (decimal)r["Budget"] + "/" + (decimal)r["Actual"]));
@@ -46,7 +55,7 @@ namespace Now.Web.Tests
             Assert.Equal("Team A:200/150 Team B:50/70", Summary("/api/measure/summary/Month/team"));
             Assert.Equal("North:200/150", Summary("/api/measure/summary/year/region?team=Team%20A&stockType=stock"));
             Assert.Equal(new[] { "Team A", "Team B" }, _ann.Json("/api/measure/summary/filter")["Team"].Select(t => (string)t));
-            Assert.Equal("Total:250/220", Summary("/api/measure/flash"));
+            Assert.Equal("Total:250/220", Summary("/api/measure/flash/" + ThisWeek()));
             Assert.Equal("", Summary("/api/measure/flash/2020/10"));
 
             Assert.Equal(HttpStatusCode.Redirect, Upload(null, today + ",North,shop-se,DC1,Stock,Team A,SE,999").StatusCode);
@@ -59,8 +68,8 @@ namespace Now.Web.Tests
             Assert.Equal("Total:80/100", Summary("/api/measure/summary/common/live/week"));
             Assert.Equal("North:120/100", Summary("/api/measure/summary/common/buyers/day/region"));
             Assert.Equal(new[] { "DC1" }, _ann.Json("/api/measure/summary/filter/common")["StockLocation"].Select(t => (string)t));
-            Assert.Equal("Total:80/100", Summary("/api/measure/flash/live"));
-            Assert.Equal("Total:120/100", Summary("/api/measure/flash/buyers"));
+            Assert.Equal("Total:80/100", Summary("/api/measure/flash/live/" + ThisWeek()));
+            Assert.Equal("Total:120/100", Summary("/api/measure/flash/buyers/" + ThisWeek()));
         }
 
         [Theory]

@@ -5,7 +5,7 @@ using Xunit;
 namespace Now.Web.Tests
 {
     /// <summary>
-    /// Today's orders: SE Web 100, SE Phone 50, NO Web 30; yesterday's: SE 2400, FI 480; last month's: NO 70; two days ago, now and an hour later: DK 60 each.
+    /// Today's orders: SE Web 100, SE Phone 50, NO Web 30; yesterday's: SE 2400, FI 480; last month's: NO 70; two days ago, at this hour and the next hour of the day: DK 60 each.
     /// </summary>
     [Collection("Site")]
     public class RevenueTests
@@ -15,17 +15,17 @@ namespace Now.Web.Tests
         [Theory]
         [InlineData("/revenue/now", "<h1>Today</h1>", "180.00")]
         [InlineData("/revenue/invoices", "<td>Today</td><td>180.00</td>", "href=\"/revenue/for/today\"")]
-        [InlineData("/revenue/sales", "<h1>Sales</h1>", "")]
-        [InlineData("/", "<h1>Sales</h1>", "")]
-        [InlineData("/revenue", "<h1>Revenue </h1>", "")]
-        [InlineData("/revenue/SE", "<h1>Revenue SE</h1>", "")]
+        [InlineData("/revenue/sales", "<h1>Sales</h1>")]
+        [InlineData("/", "<h1>Sales</h1>")]
+        [InlineData("/revenue", "<h1>Revenue </h1>")]
+        [InlineData("/revenue/SE", "<h1>Revenue SE</h1>")]
         [InlineData("/revenue/overview", "Period: <span class=\"period\">today</span>", "href=\"/revenue/overview/Yesterday\"")]
-        [InlineData("/revenue/overview/Yesterday?cohort=new", "Cohort: <span class=\"cohort\">new</span>", "")]
-        public void PagesShowTheirFigures(string url, string expected, string alsoExpected)
+        [InlineData("/revenue/overview/Yesterday?cohort=new", "Cohort: <span class=\"cohort\">new</span>")]
+        public void PagesShowTheirFigures(string url, params string[] expected)
         {
             var page = _ann.Page(url);
-            Assert.Contains(expected, page);
-            Assert.Contains(alsoExpected, page);
+            foreach (var text in expected)
+                Assert.Contains(text, page);
         }
 
         [Fact]

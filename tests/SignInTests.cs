@@ -90,6 +90,11 @@ namespace Now.Web.Tests
             Assert.Equal(HttpStatusCode.Forbidden, denied.StatusCode);
             Assert.Contains("Permission denied", Browser.Text(denied));
             Assert.Equal(HttpStatusCode.Forbidden, bob.Get("/api/revenue/overview/countries?period=today").StatusCode);
+            var ajax = bob.Get("/api/revenue/overview/countries?period=today", "X-Requested-With", "XMLHttpRequest");
+            Assert.Equal(HttpStatusCode.Forbidden, ajax.StatusCode);
+            var error = JToken.Parse(Browser.Text(ajax));
+            Assert.Equal("System.Web.HttpException", (string)error["ClassName"]);
+            Assert.NotEmpty((string)error["Message"]);
         }
 
         [Fact]

@@ -85,9 +85,15 @@ namespace Now.Web.Tests
             return time.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// Replaces the data file whole (written beside it, then moved over it), so that the site's
+        /// tickers never read it half written.
+        /// </summary>
         public void Write(string fileName, params string[] lines)
         {
-            File.WriteAllLines(Path.Combine(Root, "App_Data", fileName), lines);
+            var path = Path.Combine(Root, "App_Data", fileName);
+            File.WriteAllLines(path + ".new", lines);
+            File.Replace(path + ".new", path, null);
         }
 
         /// <summary>
@@ -104,10 +110,11 @@ namespace Now.Web.Tests
                   "],\"00000000-0000-0000-0000-000000000002\":[226]}");
             var yesterday = Today.AddDays(-1);
             var lastMonth = Today.AddDays(1 - Today.Day).AddMonths(-1).AddDays(1);
+            var speedometerDay = Today.AddDays(-2);
             Write("orders.csv", "Time,Country,Site,Sale,Amount",
                   EarlierToday(0.5) + ",SE,shop-se,Web,100", EarlierToday(0.6) + ",SE,shop-se,Phone,50", EarlierToday(0.7) + ",NO,shop-no,Web,30",
                   Time(yesterday.AddHours(10)) + ",SE,shop-se,Web,2400", Time(yesterday.AddHours(10.5)) + ",FI,shop-fi,Web,480",
-                  Time(lastMonth.AddHours(12)) + ",NO,shop-no,Phone,70", Time(DateTime.Now.AddDays(-2)) + ",DK,shop-dk,Web,60", Time(DateTime.Now.AddDays(-2).AddHours(1)) + ",DK,shop-dk,Web,60");
+                  Time(lastMonth.AddHours(12)) + ",NO,shop-no,Phone,70", Time(speedometerDay.AddHours(DateTime.Now.Hour)) + ",DK,shop-dk,Web,60", Time(speedometerDay.AddHours((DateTime.Now.Hour + 1) % 24)) + ",DK,shop-dk,Web,60");
             Write("dispatches.csv", "Time,Location,Orders,DeliveryCost",
                   EarlierToday(0.5) + ",SE,10,100", EarlierToday(0.6) + ",NO,5,40", Time(yesterday.AddHours(9)) + ",SE,7,70",
                   Time(Today.AddDays(-8).AddHours(9)) + ",FI,3,30");
