@@ -61,9 +61,8 @@ namespace Now.Web.Tickers
         private void RunMinutesStatistics()
         {
             DateTime time = DateTime.Now;
-            // TimeSpan.Hours is only the hour component (0-23), so a gap of exactly one or more
-            // whole days with under an hour left over gives 0 and skips the refresh.
-            if ((time - _lastCheckTime).Hours > 0)
+            // Refreshes once at least a full hour has passed since the last successful load.
+            if ((time - _lastCheckTime).TotalHours >= 1)
             {
                 UpdateSectors();
             }

@@ -68,10 +68,9 @@ namespace Now.Web.Tickers
             if (revenueNow != null)
             {
                 var now = DateTime.Now;
-                // TimeSpan.Hours is the hour component, so sectors reload once at least a full
-                // hour has passed since the last successful load; a failed load leaves the old
-                // time and retries next tick.
-                if ((now - _lastCheckTime).Hours > 0)
+                // Sectors reload once at least a full hour has passed since the last successful
+                // load; a failed load leaves the old time and retries next tick.
+                if ((now - _lastCheckTime).TotalHours >= 1)
                 {
                     UpdateSectors();
                 }
