@@ -59,7 +59,7 @@ namespace Now.Web.Controllers
         }
 
         [Route("leftmenu/{controllerName}/{viewName}"), HttpGet,
-         OutputCache(Duration = 604800, VaryByParam = "*")]
+         OutputCache(Duration = OutputCachePeriods.Week, VaryByParam = "*")]
         public ActionResult LeftMenu(string controllerName, string viewName)
         {
             // The two route segments are joined as "controller/view" to look up the left menu, and
@@ -72,7 +72,7 @@ namespace Now.Web.Controllers
 
         [Route("measure/summary/{period:enum(Now.Entities.Measure.MeasureSummaryPeriods)}/{filter?}"), HttpGet,
          Permission(DashboardPermissions.MeasureSummary),
-         OutputCache(Duration = 604800, VaryByParam = "*", VaryByCustom = "MeasureKey")]
+         OutputCache(Duration = OutputCachePeriods.Week, VaryByParam = "*", VaryByCustom = "MeasureKey")]
         public ActionResult GetMeasureSummary(MeasureSummaryPeriods period, string filter,
                                               string region,
                                               string site,
@@ -100,7 +100,7 @@ namespace Now.Web.Controllers
         [Route("measure/summary/common/live/{period:enum(Now.Entities.Measure.MeasureSummaryPeriods)}/{filter?}"),
          HttpGet,
          Permission(DashboardPermissions.MeasureSummaryLive),
-         OutputCache(Duration = 3600, VaryByParam = "*")]
+         OutputCache(Duration = OutputCachePeriods.Hour, VaryByParam = "*")]
         public ActionResult GetCommonMeasureSummaryLive(MeasureSummaryPeriods period, string filter,
                                                         string region,
                                                         string site,
@@ -127,7 +127,7 @@ namespace Now.Web.Controllers
         [Route("measure/summary/common/buyers/{period:enum(Now.Entities.Measure.MeasureSummaryPeriods)}/{filter?}"),
          HttpGet,
          Permission(DashboardPermissions.MeasureSummaryBuyers),
-         OutputCache(Duration = 3600, VaryByParam = "*")]
+         OutputCache(Duration = OutputCachePeriods.Hour, VaryByParam = "*")]
         public ActionResult GetCommonMeasureSummaryBuyers(MeasureSummaryPeriods period, string filter,
                                                           string region,
                                                           string site,
@@ -149,14 +149,14 @@ namespace Now.Web.Controllers
         }
 
         [Route("measure/summary/filter"), HttpGet,
-         OutputCache(Duration = 604800, VaryByParam = "*", VaryByCustom = "MeasureKey")]
+         OutputCache(Duration = OutputCachePeriods.Week, VaryByParam = "*", VaryByCustom = "MeasureKey")]
         public ActionResult GetMeasureSummaryFilter()
         {
             return JsonNet(MeasureWorkflow.Instance.GetSummaryFilter());
         }
 
         [Route("measure/summary/filter/common"), HttpGet,
-         OutputCache(Duration = 3600, VaryByParam = "*")]
+         OutputCache(Duration = OutputCachePeriods.Hour, VaryByParam = "*")]
         public ActionResult GetCommonMeasureSummaryFilters()
         {
             return JsonNet(MeasureServiceWorkflow.Instance.GetFilters());
@@ -168,7 +168,7 @@ namespace Now.Web.Controllers
         /// </summary>
         [Route("measure/flash/{year:int:min(2007)?}/{week:int:min(1):max(53)?}"), HttpGet,
          Permission(DashboardPermissions.MeasureFlash),
-         OutputCache(Duration = 604800, VaryByParam = "*", VaryByCustom = "MeasureKey")]
+         OutputCache(Duration = OutputCachePeriods.Week, VaryByParam = "*", VaryByCustom = "MeasureKey")]
         public ActionResult GetMeasureFlash(int? year, int? week, string filter,
                                             string region,
                                             string site,
@@ -196,7 +196,7 @@ namespace Now.Web.Controllers
         [Route("measure/flash/live/{year:int:min(2007)?}/{week:int:min(1):max(53)?}"),
          HttpGet,
          Permission(DashboardPermissions.MeasureFlashLive),
-         OutputCache(Duration = 3600, VaryByParam = "*")]
+         OutputCache(Duration = OutputCachePeriods.Hour, VaryByParam = "*")]
         public ActionResult GetMeasureFlashLive(int? year, int? week, string filter,
                                                 string region,
                                                 string site,
@@ -225,7 +225,7 @@ namespace Now.Web.Controllers
         [Route("measure/flash/buyers/{year:int:min(2007)?}/{week:int:min(1):max(53)?}"),
          HttpGet,
          Permission(DashboardPermissions.MeasureFlashBuyers),
-         OutputCache(Duration = 3600, VaryByParam = "*")]
+         OutputCache(Duration = OutputCachePeriods.Hour, VaryByParam = "*")]
         public ActionResult GetMeasureFlashyBuyers(int? year, int? week, string filter,
                                                 string region,
                                                 string site,
@@ -257,7 +257,7 @@ namespace Now.Web.Controllers
 
         [Route("revenue/weeks/{countryID?}"), HttpGet,
          Permission(DashboardPermissions.RevenueWeekly),
-         OutputCache(Duration = 600, VaryByParam = "*")]
+         OutputCache(Duration = OutputCachePeriods.TenMinutes, VaryByParam = "*")]
         public ActionResult GetRevenueWeeks(string countryID)
         {
             // This action uses MVC's built-in Json serializer with GET allowed, not JsonNet, so
@@ -267,7 +267,7 @@ namespace Now.Web.Controllers
 
         [Route("revenue/overview/countries"), HttpGet,
          Permission(DashboardPermissions.RevenueOverview),
-         OutputCache(Duration = 60, VaryByParam = "*")]
+         OutputCache(Duration = OutputCachePeriods.Minute, VaryByParam = "*")]
         public ActionResult GetRevenueOverviewCountries(string period)
         {
             // The range name from the query string chooses the period type, and the period is then
@@ -280,7 +280,7 @@ namespace Now.Web.Controllers
 
         [Route("revenue/overview/sales"), HttpGet,
          Permission(DashboardPermissions.RevenueOverview),
-         OutputCache(Duration = 60, VaryByParam = "*")]
+         OutputCache(Duration = OutputCachePeriods.Minute, VaryByParam = "*")]
         public ActionResult GetRevenueOverviewSales(string period)
         {
             var periodType = PeriodsHelper.GetPeriodTypeByRangeName(period);
@@ -293,7 +293,7 @@ namespace Now.Web.Controllers
 
         [Route("revenue/sales"), HttpGet,
          Permission(DashboardPermissions.RevenueSales),
-         OutputCache(Duration = 60, VaryByParam = "*")]
+         OutputCache(Duration = OutputCachePeriods.Minute, VaryByParam = "*")]
         public ActionResult GetRevenueSales(string period)
         {
             var periodType = PeriodsHelper.GetPeriodTypeByRangeName(period);
@@ -342,7 +342,7 @@ namespace Now.Web.Controllers
    
         [Route("consolidation/dispatchedOrders/{interval?}"), HttpGet,
          Permission(DashboardPermissions.ConsolidationStatistic),
-         OutputCache(Duration = 600, VaryByParam = "*")]
+         OutputCache(Duration = OutputCachePeriods.TenMinutes, VaryByParam = "*")]
         public ActionResult GetDispatchedOrdersByDate(string interval)
         {
             // A missing interval defaults to "week".
@@ -357,7 +357,7 @@ namespace Now.Web.Controllers
 
         [Route("recommendations/settings"), HttpGet,
         Permission(DashboardPermissions.RecommendationsSetup),
-        OutputCache(Duration = 60, VaryByParam = "*")]
+        OutputCache(Duration = OutputCachePeriods.Minute, VaryByParam = "*")]
         public ActionResult GetRecommendationsSettings()
         {
             // A new repository is created for each request instead of being injected.
@@ -367,7 +367,7 @@ namespace Now.Web.Controllers
 
         [Route("recommendations"), HttpGet,
         Permission(DashboardPermissions.Recommendations),
-        OutputCache(Duration = 60, VaryByParam = "*")]
+        OutputCache(Duration = OutputCachePeriods.Minute, VaryByParam = "*")]
         public ActionResult GetRecommendations()
         {
             var repository = new RecommendationSystemRepository();

@@ -5,7 +5,7 @@ namespace Now.Web.Controllers
     /// <summary>
     /// Durations in seconds: Minute is 60, so Day = 86400.
     /// </summary>
-    class OutputCahePeriods
+    class OutputCachePeriods
     {
         public const int Minute = 60;
         public const int TenMinutes = Minute * 10;
