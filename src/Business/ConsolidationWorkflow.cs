@@ -57,7 +57,7 @@ namespace Now.Business
         /// <summary>
         /// Dispatched orders counted per "day" or per "week"; another interval is an ArgumentException.
         /// </summary>
-        public IEnumerable<DispatchedOrdersForDate> GetDipatchedOrdersByDate(string interval)
+        public IEnumerable<DispatchedOrdersForDate> GetDispatchedOrdersByDate(string interval)
         {
             return DataRepository.GetDispatches().GroupBy(d => PeriodsHelper.GetIntervalStart(d.Time, interval))
                 .OrderBy(g => g.Key)

@@ -226,7 +226,7 @@ namespace Now.Web.Controllers
          HttpGet,
          Permission(DashboardPermissions.MeasureFlashBuyers),
          OutputCache(Duration = OutputCachePeriods.Hour, VaryByParam = "*")]
-        public ActionResult GetMeasureFlashyBuyers(int? year, int? week, string filter,
+        public ActionResult GetMeasureFlashBuyers(int? year, int? week, string filter,
                                                 string region,
                                                 string site,
                                                 string stockLocation,
@@ -273,9 +273,9 @@ namespace Now.Web.Controllers
             // The range name from the query string chooses the period type, and the period is then
             // resolved in the configured time zone rather than the server's local zone.
             var periodType = PeriodsHelper.GetPeriodTypeByRangeName(period);
-            var pariod = Period.GetPeriod(periodType, TimeZone);
+            var selectedPeriod = Period.GetPeriod(periodType, TimeZone);
 
-            return JsonNet(RevenueServiceWorkflow.Instance.GetCountriesOverall(pariod));
+            return JsonNet(RevenueServiceWorkflow.Instance.GetCountriesOverall(selectedPeriod));
         }
 
         [Route("revenue/overview/sales"), HttpGet,
@@ -284,11 +284,11 @@ namespace Now.Web.Controllers
         public ActionResult GetRevenueOverviewSales(string period)
         {
             var periodType = PeriodsHelper.GetPeriodTypeByRangeName(period);
-            var pariod = Period.GetPeriod(periodType, TimeZone);
+            var selectedPeriod = Period.GetPeriod(periodType, TimeZone);
 
             // This action and GetRevenueSales return the same data; this one uses the built-in
             // Json serializer and the other uses JsonNet.
-            return Json(RevenueServiceWorkflow.Instance.GetSalesOverall(pariod), JsonRequestBehavior.AllowGet);
+            return Json(RevenueServiceWorkflow.Instance.GetSalesOverall(selectedPeriod), JsonRequestBehavior.AllowGet);
         }
 
         [Route("revenue/sales"), HttpGet,
@@ -297,9 +297,9 @@ namespace Now.Web.Controllers
         public ActionResult GetRevenueSales(string period)
         {
             var periodType = PeriodsHelper.GetPeriodTypeByRangeName(period);
-            var pariod = Period.GetPeriod(periodType,TimeZone);
+            var selectedPeriod = Period.GetPeriod(periodType,TimeZone);
 
-            return JsonNet(RevenueServiceWorkflow.Instance.GetSalesOverall(pariod));
+            return JsonNet(RevenueServiceWorkflow.Instance.GetSalesOverall(selectedPeriod));
         }
 
         #endregion
@@ -347,7 +347,7 @@ namespace Now.Web.Controllers
         {
             // A missing interval defaults to "week".
             interval = string.IsNullOrEmpty(interval) ? "week" : interval;
-            var data = ConsolidationWorkflow.Instance.GetDipatchedOrdersByDate(interval);
+            var data = ConsolidationWorkflow.Instance.GetDispatchedOrdersByDate(interval);
             return JsonNet(data);
         }
 
@@ -483,8 +483,8 @@ namespace Now.Web.Controllers
                                                                    authTicket.IsPersistent,
                                                                    serializedUserData,
                                                                    authTicket.CookiePath);
-                        var encyptedTicket = FormsAuthentication.Encrypt(ticket);
-                        authCookie.Value = encyptedTicket;
+                        var encryptedTicket = FormsAuthentication.Encrypt(ticket);
+                        authCookie.Value = encryptedTicket;
                         // The cookie is added through HttpContext.Current rather than the
                         // controller's Response; both point at the same response during a normal
                         // request.

@@ -80,10 +80,10 @@ namespace Now.Web.Tickers
         {
             // A null result keeps the previous sectors and check time, so the refresh is retried
             // on the next minute run.
-            var cand = DashboardsWorkflow.Instance.GetSectors();
-            if (cand != null)
+            var speedoSectors = DashboardsWorkflow.Instance.GetSectors();
+            if (speedoSectors != null)
             {
-                _speedoSectors = cand;
+                _speedoSectors = speedoSectors;
                 _lastCheckTime = DateTime.Now;
             }
         }
