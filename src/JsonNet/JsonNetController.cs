@@ -12,12 +12,12 @@ namespace Now.Web.JsonNet
         /// </summary>
         protected internal JsonResult JsonNet(object data, JsonSerializerSettings settings = null)
         {
-            return JsonNet(data, (string)null, (Encoding)null, JsonRequestBehavior.AllowGet, settings);
+            return JsonNet(data, null, null, JsonRequestBehavior.AllowGet, settings);
         }
 
         protected internal JsonResult JsonNet(object data, string contentType, JsonSerializerSettings settings = null)
         {
-            return JsonNet(data, contentType, (Encoding)null, JsonRequestBehavior.DenyGet, settings);
+            return JsonNet(data, contentType, null, JsonRequestBehavior.DenyGet, settings);
         }
 
         /// <summary>
@@ -31,12 +31,12 @@ namespace Now.Web.JsonNet
 
         protected internal JsonResult JsonNet(object data, JsonRequestBehavior behavior, JsonSerializerSettings settings = null)
         {
-            return JsonNet(data, (string)null, (Encoding)null, behavior, settings);
+            return JsonNet(data, null, null, behavior, settings);
         }
 
         protected internal JsonResult JsonNet(object data, string contentType, JsonRequestBehavior behavior, JsonSerializerSettings settings = null)
         {
-            return JsonNet(data, contentType, (Encoding)null, behavior, settings);
+            return JsonNet(data, contentType, null, behavior, settings);
         }
 
         protected internal virtual JsonResult JsonNet(object data, string contentType, Encoding contentEncoding, JsonRequestBehavior behavior, JsonSerializerSettings settings = null)
