@@ -53,16 +53,16 @@ namespace Now.Web.Controllers
         {
             try
             {
-                var un = collection["txtUsername"];
-                var pass = collection["txtPassword"];
+                var userName = collection["txtUsername"];
+                var password = collection["txtPassword"];
                 var returnUrl = collection["returnUrl"];
 
-                var status = _loginService.Login(un, pass);
+                var status = _loginService.Login(userName, password);
                 if (status.Success)
                 {
                     DateTime now = DateTime.Now;
-                    FormsAuthentication.SetAuthCookie(un, true);
-                    var cookie = FormsAuthentication.GetAuthCookie(un, true);
+                    FormsAuthentication.SetAuthCookie(userName, true);
+                    var cookie = FormsAuthentication.GetAuthCookie(userName, true);
                     // The cookie lasts one month from the same moment recorded as LoggedTime, so
                     // ExpiredTime and the cookie expiry always match.
                     cookie.Expires = now.AddMonths(1);
@@ -72,15 +72,15 @@ namespace Now.Web.Controllers
                     // Guid for the permission lookup.
                     var userId = status.UserID.ToString("D");
 
-                    var ul = new DashboardsUserLoginData();
-                    ul.Fullname = status.FullName;
-                    ul.Login = un;
-                    ul.LoggedTime = now;
-                    ul.ExpiredTime = cookie.Expires;
-                    ul.UserID = userId;
-                    ul.Permissions = ((DashboardsPermissionService)_permissionProvider).LoadPermissions(new Guid(userId)).Cast<int>().ToArray();
+                    var userLoginData = new DashboardsUserLoginData();
+                    userLoginData.Fullname = status.FullName;
+                    userLoginData.Login = userName;
+                    userLoginData.LoggedTime = now;
+                    userLoginData.ExpiredTime = cookie.Expires;
+                    userLoginData.UserID = userId;
+                    userLoginData.Permissions = ((DashboardsPermissionService)_permissionProvider).LoadPermissions(new Guid(userId)).Cast<int>().ToArray();
 
-                    var ulString = ul.SerializeToJson();
+                    var serializedUserData = userLoginData.SerializeToJson();
                     if (decryptTicket != null)
                     {
                         // The ticket is rebuilt from the decrypted one, keeping its name, dates,
@@ -88,7 +88,7 @@ namespace Now.Web.Controllers
                         // login record.
                         var ticket = new FormsAuthenticationTicket(decryptTicket.Version, decryptTicket.Name,
                                                                    decryptTicket.IssueDate, decryptTicket.Expiration,
-                                                                   decryptTicket.IsPersistent, ulString,
+                                                                   decryptTicket.IsPersistent, serializedUserData,
                                                                    decryptTicket.CookiePath);
 
                         var encTicket = FormsAuthentication.Encrypt(ticket);

@@ -34,32 +34,32 @@ namespace Now.Web.Services
             
             if (authCookie != null)
             {
-                var getAuthTicket = FormsAuthentication.Decrypt(authCookie.Value);
+                var authTicket = FormsAuthentication.Decrypt(authCookie.Value);
 
-                if (getAuthTicket != null && !string.IsNullOrEmpty(getAuthTicket.UserData))
+                if (authTicket != null && !string.IsNullOrEmpty(authTicket.UserData))
                 {
-                    var getUserData = getAuthTicket.UserData.DeserializeFromJson<DashboardsUserLoginData>();
-                    if (getUserData.Permissions == null || !getUserData.LoggedTime.HasValue ||
-                        getUserData.LoggedTime.Value < NowWebConfig.CookiesActualFrom(DraririxConfig.AppSettings))
+                    var userData = authTicket.UserData.DeserializeFromJson<DashboardsUserLoginData>();
+                    if (userData.Permissions == null || !userData.LoggedTime.HasValue ||
+                        userData.LoggedTime.Value < NowWebConfig.CookiesActualFrom(DraririxConfig.AppSettings))
                     {
                         
                         var loggedTime = DateTime.Now;
-                        getUserData.Permissions = LoadCurrentUserPermissions();
-                        getUserData.LoggedTime = loggedTime;
-                        getUserData.ExpiredTime = authCookie.Expires = loggedTime.AddMonths(1);
-                        var serializedUserData = getUserData.SerializeToJson();
-                        var newAuthTicket = new FormsAuthenticationTicket(getAuthTicket.Version,
-                            getAuthTicket.Name,
-                            getAuthTicket.IssueDate,
-                            getAuthTicket.Expiration,
-                            getAuthTicket.IsPersistent,
+                        userData.Permissions = LoadCurrentUserPermissions();
+                        userData.LoggedTime = loggedTime;
+                        userData.ExpiredTime = authCookie.Expires = loggedTime.AddMonths(1);
+                        var serializedUserData = userData.SerializeToJson();
+                        var newAuthTicket = new FormsAuthenticationTicket(authTicket.Version,
+                            authTicket.Name,
+                            authTicket.IssueDate,
+                            authTicket.Expiration,
+                            authTicket.IsPersistent,
                             serializedUserData,
-                            getAuthTicket.CookiePath);
+                            authTicket.CookiePath);
                         var encodedTicket = FormsAuthentication.Encrypt(newAuthTicket);
                         authCookie.Value = encodedTicket;
                         HttpContext.Current.Response.Cookies.Add(authCookie);
                     }
-                    return getUserData.Permissions != null && getUserData.Permissions.Contains(id);
+                    return userData.Permissions != null && userData.Permissions.Contains(id);
                 }
             }
 
